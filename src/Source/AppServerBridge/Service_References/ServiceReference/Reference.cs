@@ -15,6 +15,7 @@ public interface IAppServerService {
     object AS_DataRequest(string ProviderName, object[] Data);
     
     [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPazysWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPazysWCF/AS_GetProviderNamesResponse")]
+    [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
     object AS_GetProviderNames();
     
     [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPazysWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPazysWCF/AS_GetParamsResponse")]
