@@ -59,7 +59,7 @@ namespace AppServer
                     new Thread(() => Atiende(cliente)) { IsBackground = true }.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception ex) when (ex is SocketException || ex is InvalidOperationException)
             {
             }
         }
