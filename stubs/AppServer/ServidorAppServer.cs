@@ -27,6 +27,8 @@ namespace AppServer
 
         public List<string> Llamadas { get; } = new List<string>();
 
+        public TimeSpan Retardo { get; set; }
+
         public void Start(int pPuerto)
         {
             listener = new TcpListener(IPAddress.Loopback, pPuerto);
@@ -127,6 +129,7 @@ namespace AppServer
             try
             {
                 Registra(metodo.Name + "(" + string.Join(", ", parametros.Where(p => !p.IsOut).Select(p => Texto(args[p.Position]))) + ")");
+                Thread.Sleep(Retardo);
                 object resultado = pServicio.Invoca(metodo, args);
                 respuesta = Message.CreateMessage(version, metodo.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Cuerpo(w =>
                 {

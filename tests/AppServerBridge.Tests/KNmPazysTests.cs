@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using AppServerBridge;
 using Xunit;
@@ -189,6 +191,31 @@ namespace AppServerBridge.Tests
             Reinicia();
             COMException ex = Assert.Throws<COMException>(() => pazys.Generic(new object[] { "a" }, out datosSalida));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoReenviaElSQLNiLosCambios()
+        {
+            KNmPazys pazysSQL = Conecta();
+            KNmPazys pazysCambios = Conecta();
+            foreach (KNmPazys pazys in new[] { pazysSQL, pazysCambios })
+            {
+                IContextChannel canal = (IContextChannel)typeof(KNmPazys).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pazys);
+                canal.OperationTimeout = TimeSpan.FromMilliseconds(200);
+            }
+            servidor.Retardo = TimeSpan.FromSeconds(1);
+            try
+            {
+                Assert.Throws<COMException>(() => pazysSQL.EjecutarSQL(new object[] { "INSERT T" }, out object datosSalida, out string txtError));
+                object ownerData = null;
+                Assert.Throws<COMException>(() => pazysCambios.AS_ApplyUpdates("dspTiempo", new byte[] { 5 }, -1, out int errores, ref ownerData));
+            }
+            finally
+            {
+                servidor.Retardo = TimeSpan.Zero;
+            }
+            Assert.Single(servidor.Llamadas, l => l == "EjecutarSQL([INSERT T])");
+            Assert.Single(servidor.Llamadas, l => l.StartsWith("AS_ApplyUpdates(dspTiempo"));
         }
 
         [Fact]

@@ -85,17 +85,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                InicializaServer();
-                object r_DATA2;
-
-                r_DATA2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (r_DATA2 == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return r_DATA2;
+                throw new COMException(te.GetType().FullName + Message);
 
             }
             catch (Exception ex)
@@ -621,21 +611,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                InicializaServer();
-
-                int pntResult;
-
-                object[] pDTA = (object[])pDataIN;
-
-
-                object[] pDataout;
-
-                pntResult = com.EjecutarSQL(pDTA, out pDataout, out pStError);
-
-                pDataOUT = pDataout;
-
-                return pntResult;
-
+                throw new COMException(te.GetType().FullName + Message);
 
             }
             catch (Exception ex)
