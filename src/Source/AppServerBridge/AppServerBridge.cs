@@ -16,8 +16,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_StServidor;
+        private string g_StPuerto;
         public KNmPazys()
         {
 
@@ -28,18 +28,18 @@ namespace AppServerBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_StServidor, g_StPuerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_StServidor = pStServidor;
+            g_StPuerto = pStPuerto;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -8,7 +8,7 @@ namespace AppServerBridge
     [ComVisible(true)]
     public interface IKNmPazys
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
