@@ -11,7 +11,7 @@ namespace AppServerBridge
     [ProgId("KNmPazysBD.KNmPazys")]
     public class KNmPazys : IKNmPazys, Midas.IAppServer, IDisposable
     {
-        private readonly string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private readonly string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private IAppServerService com;
         private object g_data_in;
         private object g_data_out;
@@ -85,7 +85,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -184,7 +184,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -215,7 +215,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -277,7 +277,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -304,7 +304,7 @@ namespace AppServerBridge
 
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -387,12 +387,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -417,12 +417,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -445,12 +445,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  "  + Message);
+                throw new COMException(te.GetType().FullName + "  "  + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -484,12 +484,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -519,12 +519,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -551,12 +551,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -611,7 +611,7 @@ namespace AppServerBridge
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -642,12 +642,12 @@ namespace AppServerBridge
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
 
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
