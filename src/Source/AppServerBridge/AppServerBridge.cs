@@ -135,7 +135,7 @@ namespace AppServerBridge
                 r_DATA = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIN, ref OwnerData);
 
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
 
                 InicializaServer();
@@ -407,9 +407,7 @@ namespace AppServerBridge
             try
             {
 
-                DateTime pDatetime = com.BuscarFechaServidor();
-
-                return pDatetime;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -505,12 +503,7 @@ namespace AppServerBridge
             try
             {
 
-                object[] DTA = (object[])pDataIN;
-
-                int resultado = com.GenerarRMT(DTA);
-
-
-                return resultado;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException ex)
